@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Security.Permissions;
+
+namespace ALVORIA.CrmDataProvider.BrimeZa
+{
+    [Serializable]
+    public class UserDebug
+    {
+        public event Debugger.WriteLogLine OnWriteLogLine;
+        public event Debugger.WriteLogObject OnWriteLogObject;
+
+        static UserDebug() 
+        {
+        }
+
+        /// <summary>
+        /// The exception stack is not serialised, so after deserialisation it is null and
+        /// LastException throws.
+        /// </summary>
+        [NonSerialized]
+        Stack<Exception> exceptionStack = new Stack<Exception>();
+
+        /// <summary>
+        /// Reading LastException pops, so each stored exception is returned once, most recent
+        /// first; an empty stack gives null.
+        /// </summary>
+        public Exception LastException
+        {
+            get
+            {
+                if ( exceptionStack.Count > 0 )
+                    return exceptionStack.Pop();
+                else
+                    return null;
+            }
+            set
+            {
+                exceptionStack.Push(value);
+            }
+        }
+
+        private string debugFileLocation = null;
+        private string identity = null;
+        private string identityPrefix = null;
+        private string debugFileName = null;
+
+        public string Identity
+        {
+            get { return identityPrefix + identity; }
+        }
+
+        public string IdentityPrefix
+        {
+            get { return identityPrefix; }
+            set { identityPrefix = value; }
+        }
+
+        public string DebugFileName
+        {
+            get { return debugFileName; }
+            set { debugFileName = value; }
+        }
+
+        /// <summary>
+        /// Static, so the indent level is shared by every UserDebug instance and thread, not kept
+        /// per user.
+        /// </summary>
+        static int indentLevel = 0;
+
+        internal UserDebug() 
+            : this("")
+        {
+        }
+
+        internal UserDebug( string inLogFileName )
+        {
+            // Folder and identity are taken from Debugger when the object is built; later changes
+            // to DebugFolderLocation do not reach existing instances.
+            debugFileLocation = Debugger.DebugFolderLocation;
+
+            identity = Guid.Empty.ToString();
+            identityPrefix = "";
+
+            debugFileName = "debug.log";
+            // A null or empty name falls back to "debug.log".
+            if ( !string.IsNullOrEmpty( inLogFileName ) )
+                debugFileName = inLogFileName;
+
+            identity = Debugger.Identity + "_" + DebugFileName;
+        }
+
+        internal int UserIndentLevel
+        {
+            get { return indentLevel; }
+            set{ indentLevel = value; }
+        }
+
+        public IDebugger StartMemberDebugging( String inMemberName )
+        {
+            return StartMemberDebugging( inMemberName, null );
+        }
+
+        public IDebugger StartMemberDebugging( String inMemberName, String inMessage )
+        {
+            // Each started block takes the current indent level and raises it by one for the
+            // blocks nested inside it.
+            TaggedDebugger td = new TaggedDebugger( this, UserIndentLevel++ );
+            td.OnWriteLogLine += new Debugger.WriteLogLine( td_OnWriteLogLine );
+            td.OnWriteLogObject += new Debugger.WriteLogObject( td_OnWriteLogObject );
+            td.StartMemberDebugging( inMemberName, inMessage );
+            return td;
+        }
+
+        void td_OnWriteLogObject( DebugLine msg )
+        {
+            if ( OnWriteLogObject != null )
+                OnWriteLogObject( msg );
+        }
+
+        void td_OnWriteLogLine( ref string msg )
+        {
+            if ( OnWriteLogLine != null )
+                OnWriteLogLine( ref msg );
+        }
+
+        public string UserIdentity
+        {
+            get { return Debugger.Identity; }
+        }
+    }
+}

@@ -138,10 +138,9 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                             msgBlock.InnerError( inner );
                         msgBlock.LastException = e;
                     }
-                    // Rethrowing with "throw e" resets the stack trace to this method; the
-                    // original trace survives only in the logged entries above.
+                    // "throw;" keeps the stack trace from where the exception was thrown.
                     if ( ThrowOnException )
-                        throw e;
+                        throw;
                     if ( DebuggingIsActive && msgBlock != null )
                         msgBlock.Information( "ExceptionHandling returning" );
                 }
@@ -215,12 +214,9 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     {
                         staticDebug = new TaggedDebugger( staticUser, 0 );
                         staticDebug.MethodName = "StaticDebugging";
+                        staticDebug.OnWriteLogLine += new WriteLogLine( staticDebug_OnWriteLogLine );
+                        staticDebug.OnWriteLogObject += new WriteLogObject( staticDebug_OnWriteLogObject );
                     }
-                    // The handlers are added on every read of this property, so each access adds
-                    // another subscription and a static log line is forwarded once per earlier
-                    // access.
-                    staticDebug.OnWriteLogLine += new WriteLogLine( staticDebug_OnWriteLogLine );
-                    staticDebug.OnWriteLogObject += new WriteLogObject( staticDebug_OnWriteLogObject );
                     return staticDebug;
                 }
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.Serialization;
 using System.Security.Permissions;
 
 namespace ALVORIA.CrmDataProvider.BrimeZa
@@ -16,11 +17,16 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         }
 
         /// <summary>
-        /// The exception stack is not serialised, so after deserialisation it is null and
-        /// LastException throws.
+        /// The exception stack is not serialised; deserialisation starts a new, empty one.
         /// </summary>
         [NonSerialized]
         Stack<Exception> exceptionStack = new Stack<Exception>();
+
+        [OnDeserialized]
+        private void OnDeserialized( StreamingContext context )
+        {
+            exceptionStack = new Stack<Exception>();
+        }
 
         /// <summary>
         /// Reading LastException pops, so each stored exception is returned once, most recent

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
 using Xunit;
 
 namespace ALVORIA.CrmDataProvider.BrimeZa.Tests
@@ -73,6 +75,21 @@ namespace ALVORIA.CrmDataProvider.BrimeZa.Tests
 
             Assert.Same( second, Debugger.UserDebugger.LastException );
             Assert.Same( first, Debugger.UserDebugger.LastException );
+        }
+
+        [Fact]
+        public void LastExceptionWorksOnADeserializedDebugger()
+        {
+            DataContractSerializer serializer = new DataContractSerializer( typeof( UserDebug ) );
+            MemoryStream stream = new MemoryStream();
+            serializer.WriteObject( stream, Debugger.UserDebugger );
+            stream.Position = 0;
+            UserDebug copy = (UserDebug) serializer.ReadObject( stream );
+
+            Exception stored = new Exception( "stored" );
+            copy.LastException = stored;
+            Assert.Same( stored, copy.LastException );
+            Assert.Null( copy.LastException );
         }
     }
 }

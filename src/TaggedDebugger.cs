@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 
 namespace ALVORIA.CrmDataProvider.BrimeZa
 {
@@ -95,7 +96,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         public void StopMemberDebugging()
         {
             Write( Debugger.eMsgType.EndBlock, string.Empty );
-            user.UserIndentLevel--;
+            Interlocked.Decrement( ref user.indentLevel );
         }
 
         private void WriteException( Debugger.eMsgType inType, Exception e )

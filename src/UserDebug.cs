@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
+using System.Threading;
 
 namespace ALVORIA.CrmDataProvider.BrimeZa
 {
@@ -70,10 +71,10 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         }
 
         /// <summary>
-        /// Static, so the indent level is shared by every UserDebug instance and thread, not kept
-        /// per user.
+        /// Kept per UserDebug instance and changed with Interlocked, so other users' blocks don't
+        /// shift it and threads racing on it lose no level.
         /// </summary>
-        static int indentLevel = 0;
+        internal int indentLevel = 0;
 
         internal UserDebug() 
             : this("")
@@ -112,7 +113,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         {
             // Each started block takes the current indent level and raises it by one for the
             // blocks nested inside it.
-            TaggedDebugger td = new TaggedDebugger( this, UserIndentLevel++ );
+            TaggedDebugger td = new TaggedDebugger( this, Interlocked.Increment( ref indentLevel ) - 1 );
             td.OnWriteLogLine += new Debugger.WriteLogLine( td_OnWriteLogLine );
             td.OnWriteLogObject += new Debugger.WriteLogObject( td_OnWriteLogObject );
             td.StartMemberDebugging( inMemberName, inMessage );

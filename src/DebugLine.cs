@@ -37,23 +37,23 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
 
         internal static DebugLine New( Debugger.eMsgType inType, string inIndent, string instanceID, string methodName, string callingAssembly )
         {
-            DebugLine dummy = new DebugLine();
-            dummy.Attribute[eColumn.TimeStamp] = DateTime.Now;
+            DebugLine line = new DebugLine();
+            line.Attribute[eColumn.TimeStamp] = DateTime.Now;
             // Padding to 12 characters with underscores keeps the type column aligned, e.g.
             // "Error" becomes "Error_______"; names of 12 or more characters are left as they are.
-            dummy.Attribute[eColumn.MessageType] = inType.ToString().PadRight( 12, '_' );
-            dummy.Attribute[eColumn.MethodName] = methodName;
-            dummy.Attribute[eColumn.Message] = inIndent;
+            line.Attribute[eColumn.MessageType] = inType.ToString().PadRight( 12, '_' );
+            line.Attribute[eColumn.MethodName] = methodName;
+            line.Attribute[eColumn.Message] = inIndent;
             // An unnamed thread gives an empty name, e.g. ";7".
-            dummy.Attribute[eColumn.ThreadNameAndID] = Thread.CurrentThread.Name + ";" + Thread.CurrentThread.ManagedThreadId;
-            dummy.Attribute[eColumn.LegacyColumnInvokes] = "unusedOnnewDebug";
-            dummy.Attribute[eColumn.MethodInstanceID] = instanceID + "_" + methodName;
-            dummy.Attribute[eColumn.CallingAssembly] = callingAssembly;
-            dummy.Attribute[eColumn.EOLIdentifier] = "~EOL~";
+            line.Attribute[eColumn.ThreadNameAndID] = Thread.CurrentThread.Name + ";" + Thread.CurrentThread.ManagedThreadId;
+            line.Attribute[eColumn.LegacyColumnInvokes] = "unusedOnnewDebug";
+            line.Attribute[eColumn.MethodInstanceID] = instanceID + "_" + methodName;
+            line.Attribute[eColumn.CallingAssembly] = callingAssembly;
+            line.Attribute[eColumn.EOLIdentifier] = "~EOL~";
             // The indent is kept so the Message setter can prefix every later message with it.
-            dummy.indent = inIndent;
+            line.indent = inIndent;
 
-            return dummy;
+            return line;
         }
         /// <summary>
         /// Every column key is added in the constructor, so indexing by any eColumn value never

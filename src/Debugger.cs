@@ -243,7 +243,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
             {
                 // The reflected properties are looked up once and cached; a null lookup is retried
                 // on every access.
-                if ( userDomainProperty == (PropertyInfo) null )
+                if ( userDomainProperty == null )
                     userDomainProperty = typeof( System.Environment ).GetProperty( "UserDomainName", BindingFlags.Static | BindingFlags.Public );
                 return userDomainProperty;
             }
@@ -253,7 +253,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
         {
             get
             {
-                if ( userNameProperty == (PropertyInfo) null )
+                if ( userNameProperty == null )
                     userNameProperty = typeof( System.Environment ).GetProperty( "UserName", BindingFlags.Static | BindingFlags.Public );
                 return userNameProperty;
             }
@@ -361,8 +361,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                     // thread get the same instance.
                     if ( !knownDebugger.ContainsKey( userSID ) )
                     {
-                        UserDebug td = new UserDebug();
-                        knownDebugger.Add( userSID, td );
+                        knownDebugger.Add( userSID, new UserDebug() );
                     }
                     return knownDebugger[userSID];
                 }
@@ -378,8 +377,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                 string userSID = Identity + "_" + inInstanceDelimiter.ToString();
                 if (!knownDebugger.ContainsKey(userSID))
                 {
-                    UserDebug td = new UserDebug();
-                    knownDebugger.Add(userSID, td);
+                    knownDebugger.Add(userSID, new UserDebug());
                 }
                 return knownDebugger[userSID];
             }
@@ -395,8 +393,7 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
                 userSID += logFileName; // add the name to differentiate a "per-item" log 
                 if ( !knownDebugger.ContainsKey( userSID ) )
                 {
-                    UserDebug td = new UserDebug( logFileName );
-                    knownDebugger.Add( userSID, td );
+                    knownDebugger.Add( userSID, new UserDebug( logFileName ) );
                 }
                 return knownDebugger[userSID];
             }

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ALVORIA.CrmDataProvider.BrimeZa.Tests
 {
-    public class DebuggerFixTests : LogFolderTest
+    public class StaticEventsAndRethrowTests : LogFolderTest
     {
         [Fact]
         public void StaticLineRaisesStaticEventsOnceHoweverOftenTheDebuggerIsRead()
